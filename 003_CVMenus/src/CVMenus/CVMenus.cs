@@ -32,6 +32,9 @@ namespace CVMenus
 
         private static byte[] buffer1;
 
+        // Kept so that the solution events stay hooked
+        private SolutionEvents _solutionEvents;
+
         private const string EXTENSION_REG_KEY = @"Software\HP CytaNex\AtmelStudioExtension\CodeVisionAVR\General";
         private const string FUNC_TREE_VISIBLE_REG_KEY = "FunctionCallTreeVisible";
 
@@ -86,6 +89,63 @@ namespace CVMenus
         public CVMenusPackageBase()
         {
             buffer1 = new byte[261];
+        }
+
+        private static void AddCommand(OleMenuCommandService mcs, uint commandId, EventHandler handler, EventHandler queryStatusHandler = null)
+        {
+            OleMenuCommand menuItem = new OleMenuCommand(handler, new CommandID(GuidList.guidCVMenusCmdSet, (int)commandId));
+            if (queryStatusHandler != null)
+            {
+                menuItem.BeforeQueryStatus += queryStatusHandler;
+            }
+            mcs.AddCommand(menuItem);
+        }
+
+        protected override void Initialize()
+        {
+            base.Initialize();
+
+            ProjectUtils.InitCVToolsDir();
+            LoadCV();
+
+            // Add our command handlers for menu (commands must exist in the .vsct file)
+            OleMenuCommandService mcs = GetService(typeof(IMenuCommandService)) as OleMenuCommandService;
+            if (null != mcs)
+            {
+                AddCommand(mcs, PkgCmdIDList.NewProjectCVBtn1, NewProjectCVBtn1ExecuteHandler);
+                AddCommand(mcs, PkgCmdIDList.NewProjectCVToolbarBtn1, NewProjectCVBtn1ExecuteHandler);
+                AddCommand(mcs, PkgCmdIDList.NewProjectCWBtn1, NewProjectCWBtn1ExecuteHandler);
+                AddCommand(mcs, PkgCmdIDList.NewProjectCWToolbarBtn1, NewProjectCWBtn1ExecuteHandler);
+                AddCommand(mcs, PkgCmdIDList.AddProjectCVBtn1, AddProjectCVBtn1ExecuteHandler, AddProjectCVBtn1BeforeQueryStatusHandler);
+                AddCommand(mcs, PkgCmdIDList.AddProjectCWBtn1, AddProjectCWBtn1ExecuteHandler, AddProjectCWBtn1BeforeQueryStatusHandler);
+                AddCommand(mcs, PkgCmdIDList.ImportCVProjectBtn1, ImportCVProjectBtn1ExecuteHandler);
+                AddCommand(mcs, PkgCmdIDList.ToolsCWBtn1, ToolsCWBtn1ExecuteHandler);
+                AddCommand(mcs, PkgCmdIDList.ToolsCWBtn1Toolbar, ToolsCWBtn1ExecuteHandler);
+                AddCommand(mcs, PkgCmdIDList.ToolsUploadArduinoBtn1, ToolsUploadArduinoBtn1ExecuteHandler);
+                AddCommand(mcs, PkgCmdIDList.ToolsUploadArduinoBtn1Toolbar, ToolsUploadArduinoBtn1ExecuteHandler);
+                AddCommand(mcs, PkgCmdIDList.ToolsUploadBootloaderBtn1, ToolsUploadBootloaderBtn1ExecuteHandler);
+                AddCommand(mcs, PkgCmdIDList.ToolsUploadBootloaderBtn1Toolbar, ToolsUploadBootloaderBtn1ExecuteHandler);
+                AddCommand(mcs, PkgCmdIDList.ToolsLCDVisionBtn1, ToolsLCDVisionBtn1ExecuteHandler);
+                AddCommand(mcs, PkgCmdIDList.ToolsLCDVisionBtn1Toolbar, ToolsLCDVisionBtn1ExecuteHandler);
+                AddCommand(mcs, PkgCmdIDList.ToolsCVTerminalBtn1, ToolsCVTerminalBtn1ExecuteHandler);
+                AddCommand(mcs, PkgCmdIDList.ToolsCVTerminalBtn1Toolbar, ToolsCVTerminalBtn1ExecuteHandler);
+                AddCommand(mcs, PkgCmdIDList.DisplayBuildInfoBtn1, DisplayBuildInfoBtn1ExecuteHandler, DisplayBuildInfoBtn1BeforeQueryStatusHandler);
+                AddCommand(mcs, PkgCmdIDList.DisplayFunctionCallTreeBtn1, DisplayFunctionCallTreeBtn1ExecuteHandler, DisplayFunctionCallTreeBtn1BeforeQueryStatusHandler);
+                AddCommand(mcs, PkgCmdIDList.ProjectConfigureBtn1, ProjectConfigureBtn1ExecuteHandler, ProjectConfigureBtn1BeforeQueryStatusHandler);
+                AddCommand(mcs, PkgCmdIDList.CVAVRHelpBtn1, CVAVRHelpBtn1ExecuteHandler);
+                AddCommand(mcs, PkgCmdIDList.AboutCVAVRBtn1, AboutCVAVRBtn1ExecuteHandler);
+                AddCommand(mcs, PkgCmdIDList.CVAVRWebBtn1, CVAVRWebBtn1ExecuteHandler);
+                AddCommand(mcs, PkgCmdIDList.LicenseTransferBtn1, LicenseTransferBtn1ExecuteHandler);
+                AddCommand(mcs, PkgCmdIDList.LicenseUpgradeBtn1, LicenseUpgradeBtn1ExecuteHandler);
+            }
+
+            DTE dte = GetService(typeof(SDTE)) as DTE;
+            if (dte != null)
+            {
+                _solutionEvents = dte.Events.SolutionEvents;
+                _solutionEvents.Opened += _solutionEvents_SolutionEvents_Opened;
+                _solutionEvents.BeforeClosing += _solutionEvents_BeforeClosing;
+            }
         }
 
         private static void ExecuteCommand(string command, string parameters, string workdir)

@@ -1,0 +1,84 @@
+using System;
+using System.ComponentModel.Design;
+using System.IO;
+using System.Linq;
+using AtmelStudio;
+using Microsoft.VisualStudio.Shell;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CodeVisionAVR.Tests
+{
+    // Each test: a new folder, and the stand-in Atmel Studio with the extension loaded
+    public abstract class StudioTest : IDisposable
+    {
+        protected const string CodeVision = "com.JalvaTor.CodeVisionAVR.C";
+        protected readonly string Folder = Path.Combine(Path.GetTempPath(), "cvavr-tests-" + Guid.NewGuid().ToString("N"));
+        protected readonly Studio Studio = new Studio();
+
+        protected StudioTest()
+        {
+            Directory.CreateDirectory(Folder);
+        }
+
+        protected string PathOf(string name)
+        {
+            return Path.Combine(Folder, name);
+        }
+
+        protected void Write(string name, string text)
+        {
+            File.WriteAllText(PathOf(name), text);
+        }
+
+        // A CodeVisionAVR project p.cproj made by Atmel Studio's New Project
+        protected StudioProject Create(params string[] files)
+        {
+            Studio.Create(PathOf("p.cproj"), "ATmega328P", files);
+            return Studio.ActiveProject;
+        }
+
+        // A project of another toolchain, opened
+        protected StudioProject OpenOther(string toolchain)
+        {
+            Write("other.cproj", "<Project xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\"><PropertyGroup><ToolchainName>"
+                + toolchain + "</ToolchainName><Language>C</Language></PropertyGroup></Project>");
+            Studio.Open(PathOf("other.cproj"));
+            return Studio.ActiveProject;
+        }
+
+        protected static string Ini(string file, string section, string key)
+        {
+            string current = null;
+            foreach (string line in File.ReadAllLines(file))
+            {
+                if (line.StartsWith("["))
+                    current = line.Trim('[', ']');
+                else if (current == section && line.StartsWith(key + "="))
+                    return line.Substring(key.Length + 1);
+            }
+            return null;
+        }
+
+        // The CVMenus command NAME as the menu asks for its status
+        protected OleMenuCommand Query(string name)
+        {
+            var assembly = typeof(CVMenus.CVMenusPackage).Assembly;
+            var id = (uint)assembly.GetType("CVMenus.PkgCmdIDList").GetField(name).GetValue(null);
+            var service = (IMenuCommandService)((IServiceProvider)Studio.Packages.OfType<CVMenus.CVMenusPackage>().Single()).GetService(typeof(IMenuCommandService));
+            var command = (OleMenuCommand)service.FindCommand(new CommandID(new Guid("7a9ed740-56b2-4d9d-9869-d9a01eacf21f"), (int)id));
+            var status = command.OleStatus;
+            return command;
+        }
+
+        public void Dispose()
+        {
+            Studio.CloseSolution();
+            foreach (var form in Studio.ToolWindows.Values)
+                form.Dispose();
+            Directory.SetCurrentDirectory(Path.GetTempPath());
+            Directory.Delete(Folder, true);
+        }
+    }
+}
