@@ -101,15 +101,17 @@ namespace CodeVisionAVR.Tests
         }
 
         [Theory]
-        [InlineData("com.atmel.avrdbg.tool.stk500", "ISP", "1", " -p STK500 -com  -pi ISP_PDI -sck 125000", "1")]
-        [InlineData("com.atmel.avrdbg.tool.jtagice3", "JTAG", "1", " -p JTAGICE3 -pi JTAG", "6")]
-        [InlineData("com.atmel.avrdbg.tool.simulator", "", "1", "", null)]
-        [InlineData("com.atmel.avrdbg.tool.stk500", "ISP", "0", "", null)]
-        public void ProgrammerOptionsFollowTheProjectsTool(string tool, string toolInterface, string programChip, string options, string programmerType)
+        [InlineData("com.atmel.avrdbg.tool.stk500", "ISP", "250000", "1", " -p STK500 -com  -pi ISP_PDI -sck 250000", "1")]
+        [InlineData("com.atmel.avrdbg.tool.ispmk2", "PDI", "", "1", " -p AVRISP2 -pi ISP_PDI -sck 125000", "3")]
+        [InlineData("com.atmel.avrdbg.tool.jtagice3", "JTAG", "", "1", " -p JTAGICE3 -pi JTAG", "6")]
+        [InlineData("com.atmel.avrdbg.tool.simulator", "", "", "1", "", null)]
+        [InlineData("com.atmel.avrdbg.tool.stk500", "ISP", "", "0", "", null)]
+        public void ProgrammerOptionsFollowTheProjectsTool(string tool, string toolInterface, string clock, string programChip, string options, string programmerType)
         {
             var project = Create("main.c");
             project.SetProperty("avrtool", tool);
             project.SetProperty("avrtoolinterface", toolInterface);
+            project.SetProperty("IspClock", clock);
             File.AppendAllText(PathOf("p.prj"), "[AfterMake]\nProgrammChip=" + programChip + "\n");
 
             Assert.True(Studio.Build("build", new string[0]));
