@@ -254,8 +254,8 @@ namespace AtmelStudio
             throw new ArgumentException("Unknown action " + action);
         }
 
-        // Queries the status of the PkgCmdIDList command NAME and runs it when it is visible
-        public bool Menu(string name)
+        // The PkgCmdIDList command NAME, its status queried as the menu does
+        public OleMenuCommand Command(string name)
         {
             var assembly = typeof(CVMenus.CVMenusPackage).Assembly;
             var id = (uint)assembly.GetType("CVMenus.PkgCmdIDList").GetField(name).GetValue(null);
@@ -263,18 +263,25 @@ namespace AtmelStudio
 
             foreach (IServiceProvider package in Packages)
             {
-                var command = ((IMenuCommandService)package.GetService(typeof(IMenuCommandService))).FindCommand(new CommandID(commandSet, (int)id));
+                var command = (OleMenuCommand)((IMenuCommandService)package.GetService(typeof(IMenuCommandService))).FindCommand(new CommandID(commandSet, (int)id));
                 if (command == null)
                     continue;
 
                 var status = command.OleStatus;
-                var text = ((OleMenuCommand)command).Text;
-                Console.WriteLine(name + ": Visible " + command.Visible + (text != null ? ", Text \"" + text + "\"" : ""));
-                if (command.Visible)
-                    command.Invoke();
-                return command.Visible;
+                return command;
             }
             throw new ArgumentException("No package handles the command " + name);
+        }
+
+        // Queries the status of the command NAME and runs it when it is visible
+        public bool Menu(string name)
+        {
+            var command = Command(name);
+
+            Console.WriteLine(name + ": Visible " + command.Visible + (command.Text != null ? ", Text \"" + command.Text + "\"" : ""));
+            if (command.Visible)
+                command.Invoke();
+            return command.Visible;
         }
 
         // Atmel Studio's New Project for the CodeVisionAVR toolchain

@@ -113,6 +113,14 @@ unsigned int GetPrivateProfileString(const char *section, const char *key, const
     return (unsigned int)value_len;
 }
 
+/* Inserts the entry at offset at of the o bytes of out; returns the new length. */
+static size_t insert(char *out, size_t o, size_t at, const char *entry, size_t entry_len)
+{
+    memmove(out + at + entry_len, out + at, o - at);
+    memcpy(out + at, entry, entry_len);
+    return o + entry_len;
+}
+
 long WritePrivateProfileString(const char *section, const char *key, const char *val, const char *path)
 {
     char *text = read_file(path), *out, *entry;
@@ -130,9 +138,7 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
         len = line_length(p);
         if (section_of(p, len, &name, &name_len)) {
             if (in_section && !done) {
-                memmove(out + at + entry_len, out + at, o - at);
-                memcpy(out + at, entry, entry_len);
-                o += entry_len;
+                o = insert(out, o, at, entry, entry_len);
                 done = 1;
             }
             in_section = same(name, name_len, section);
@@ -153,9 +159,7 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
             at = o;
     }
     if (in_section && !done) {
-        memmove(out + at + entry_len, out + at, o - at);
-        memcpy(out + at, entry, entry_len);
-        o += entry_len;
+        o = insert(out, o, at, entry, entry_len);
     } else if (!done) {
         o += (size_t)sprintf(out + o, "[%s]\n", section);
         memcpy(out + o, entry, entry_len);

@@ -66,11 +66,11 @@ namespace CodeVisionAVR.Tests
         {
             Create("main.c");
             Write("p.fct", "main\n");
-            Assert.True(Query(command).Visible);
-            Assert.Equal(text, Query(command).Text);
+            Assert.True(Studio.Command(command).Visible);
+            Assert.Equal(text, Studio.Command(command).Text);
 
             OpenOther("com.Atmel.AVRGCC8.C");
-            Assert.False(Query(command).Visible);
+            Assert.False(Studio.Command(command).Visible);
         }
 
         [Theory]
@@ -78,9 +78,9 @@ namespace CodeVisionAVR.Tests
         [InlineData("AddProjectCWBtn1")]
         public void AddProjectShowsOnlyWithAProject(string command)
         {
-            Assert.False(Query(command).Visible);
+            Assert.False(Studio.Command(command).Visible);
             OpenOther("com.Atmel.AVRGCC8.C");
-            Assert.True(Query(command).Visible);
+            Assert.True(Studio.Command(command).Visible);
         }
 
         [Fact]

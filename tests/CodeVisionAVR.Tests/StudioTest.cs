@@ -1,9 +1,6 @@
 using System;
-using System.ComponentModel.Design;
 using System.IO;
-using System.Linq;
 using AtmelStudio;
-using Microsoft.VisualStudio.Shell;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -59,17 +56,6 @@ namespace CodeVisionAVR.Tests
                     return line.Substring(key.Length + 1);
             }
             return null;
-        }
-
-        // The CVMenus command NAME as the menu asks for its status
-        protected OleMenuCommand Query(string name)
-        {
-            var assembly = typeof(CVMenus.CVMenusPackage).Assembly;
-            var id = (uint)assembly.GetType("CVMenus.PkgCmdIDList").GetField(name).GetValue(null);
-            var service = (IMenuCommandService)((IServiceProvider)Studio.Packages.OfType<CVMenus.CVMenusPackage>().Single()).GetService(typeof(IMenuCommandService));
-            var command = (OleMenuCommand)service.FindCommand(new CommandID(new Guid("7a9ed740-56b2-4d9d-9869-d9a01eacf21f"), (int)id));
-            var status = command.OleStatus;
-            return command;
         }
 
         public void Dispose()
