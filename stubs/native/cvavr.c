@@ -3,7 +3,10 @@
    -pi, -sck for the programmer) checks each source of the .prj: "Error: FILE(LINE): text" or
    "Warning: FILE(LINE): text" for each #error or #warning line, the #include "..." headers of each
    source in [HeadersList] and [HeaderN], and with no error the output files in the configuration's
-   List and Bin folders. -cl removes those files, -s FILES checks only the files named. Exit 1 on errors. */
+   List and Bin folders, and the function call tree in NAME.fct beside the .prj (each function's calls one
+   tab deeper; the top lines are the functions that none of the sources calls). -cl removes the output
+   files, -s FILES checks only the files named. Exit 1 on errors. */
+#include <ctype.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -17,6 +20,13 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
 static const char *prj;
 static char name[260], chip[64];
 static int errors, warnings;
+
+/* The functions defined in the sources, with the functions that their bodies call */
+static struct function {
+    char name[64], calls[64][64];
+    int count, called, on_path;
+} functions[256], *current;
+static int function_count;
 
 static const char *list_extensions[] = { ".asm", ".lst", ".map", NULL };
 static const char *bin_extensions[] = { ".hex", ".elf", ".rom", ".eep", NULL };
@@ -36,6 +46,103 @@ static void write_int(const char *section, const char *key, int value)
     WritePrivateProfileString(section, key, text, prj);
 }
 
+static struct function *find(const char *name)
+{
+    int i;
+
+    for (i = 0; i < function_count; i++)
+        if (strcmp(functions[i].name, name) == 0)
+            return &functions[i];
+    return NULL;
+}
+
+static int identifier_char(char c)
+{
+    return isalnum((unsigned char)c) || c == '_';
+}
+
+/* A line of a source: a function definition starts at column 0, holds a '(' and does not end with ';';
+   its body runs to the next line that starts with '}', and its calls are the identifiers followed by '('. */
+static void scan(char *line)
+{
+    static const char *keywords[] = { "if", "while", "for", "switch", "return", "sizeof", NULL };
+    char *p = strchr(line, '('), *end = line + strlen(line), name[64];
+    const char **keyword;
+    int i;
+
+    while (end > line && isspace((unsigned char)end[-1]))
+        end--;
+    if (line[0] == '}') {
+        current = NULL;
+    } else if ((isalpha((unsigned char)line[0]) || line[0] == '_') && p != NULL && end[-1] != ';') {
+        while (p > line && isspace((unsigned char)p[-1]))
+            p--;
+        for (end = p; p > line && identifier_char(p[-1]); p--)
+            ;
+        current = function_count < 256 ? &functions[function_count++] : NULL;
+        if (current != NULL)
+            snprintf(current->name, sizeof current->name, "%.*s", (int)(end - p), p);
+    } else if (current != NULL) {
+        for (p = line; *p != '\0'; p = end) {
+            for (end = p; identifier_char(*end); end++)
+                ;
+            if (end == p || isdigit((unsigned char)*p) || (p > line && identifier_char(p[-1]))) {
+                end = p + 1;
+                continue;
+            }
+            snprintf(name, sizeof name, "%.*s", (int)(end - p), p);
+            for (keyword = keywords; *keyword != NULL && strcmp(*keyword, name) != 0; keyword++)
+                ;
+            if (*keyword != NULL || end[strspn(end, " \t")] != '(')
+                continue;
+            for (i = 0; i < current->count && strcmp(current->calls[i], name) != 0; i++)
+                ;
+            if (i == current->count && i < 64)
+                strcpy(current->calls[current->count++], name);
+        }
+    }
+}
+
+/* Writes the calls of a function one tab deeper, and those of the functions it calls below them. */
+static void write_calls(FILE *f, struct function *caller, int depth)
+{
+    struct function *callee;
+    int i, tab;
+
+    caller->on_path = 1;
+    for (i = 0; i < caller->count; i++) {
+        for (tab = 0; tab < depth; tab++)
+            fputc('\t', f);
+        fprintf(f, "%s\n", caller->calls[i]);
+        callee = find(caller->calls[i]);
+        if (callee != NULL && !callee->on_path)
+            write_calls(f, callee, depth + 1);
+    }
+    caller->on_path = 0;
+}
+
+static void write_call_tree(void)
+{
+    char path[300];
+    FILE *f;
+    int i, j;
+
+    for (i = 0; i < function_count; i++)
+        for (j = 0; j < functions[i].count; j++)
+            if (find(functions[i].calls[j]) != NULL)
+                find(functions[i].calls[j])->called = 1;
+    snprintf(path, sizeof path, "%s.fct", name);
+    f = fopen(path, "w");
+    if (f == NULL)
+        return;
+    for (i = 0; i < function_count; i++)
+        if (!functions[i].called) {
+            fprintf(f, "%s\n", functions[i].name);
+            write_calls(f, &functions[i], 1);
+        }
+    fclose(f);
+}
+
 /* Prints the #error and #warning lines of a source; with index > 0 lists its headers in [Header<index>]. */
 static void check(char *file, int index)
 {
@@ -51,6 +158,7 @@ static void check(char *file, int index)
         return;
     }
     sprintf(section, "Header%d", index);
+    current = NULL;
     while (fgets(line, sizeof line, f) != NULL) {
         char *p = line + strspn(line, " \t");
 
@@ -65,6 +173,8 @@ static void check(char *file, int index)
         } else if (index > 0 && sscanf(p, "#include \"%259[^\"]\"", header) == 1) {
             sprintf(key, "F%d", ++headers);
             WritePrivateProfileString(section, key, header, prj);
+        } else if (index > 0) {
+            scan(line);
         }
     }
     fclose(f);
@@ -196,6 +306,7 @@ int main(int argc, char **argv)
         if (errors == 0) {
             outputs(config, "List", list_extensions, 1);
             outputs(config, "Bin", bin_extensions, 1);
+            write_call_tree();
             printf("%s built for the %s chip, %s configuration\n", name, chip, config);
             if (programmer != NULL)
                 printf("Programming the %s chip with %s, COM port '%s', interface %s, SCK %s\n",

@@ -11,13 +11,13 @@ namespace CodeVisionAVR.Tests
 
         private static void SetVisibleOnOpening(int visible)
         {
-            using (var key = Registry.CurrentUser.CreateSubKey(@"Software\HP CytaNex\AtmelStudioExtension\CodeVisionAVR\General"))
+            using (var key = Registry.CurrentUser.CreateSubKey(Settings))
                 key.SetValue("FunctionCallTreeVisible", visible);
         }
 
         private static int VisibleOnOpening()
         {
-            using (var key = Registry.CurrentUser.CreateSubKey(@"Software\HP CytaNex\AtmelStudioExtension\CodeVisionAVR\General"))
+            using (var key = Registry.CurrentUser.CreateSubKey(Settings))
                 return (int)key.GetValue("FunctionCallTreeVisible");
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using AtmelStudio;
+using Microsoft.Win32;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -11,12 +12,18 @@ namespace CodeVisionAVR.Tests
     public abstract class StudioTest : IDisposable
     {
         protected const string CodeVision = "com.JalvaTor.CodeVisionAVR.C";
+        protected const string Settings = @"Software\HP CytaNex\AtmelStudioExtension\CodeVisionAVR\General";
         protected readonly string Folder = Path.Combine(Path.GetTempPath(), "cvavr-tests-" + Guid.NewGuid().ToString("N"));
         protected readonly Studio Studio = new Studio();
+
+        // The user's "show the Function Call Tree on opening", put back as it was after the test
+        private readonly object visibleOnOpening;
 
         protected StudioTest()
         {
             Directory.CreateDirectory(Folder);
+            using (var key = Registry.CurrentUser.CreateSubKey(Settings))
+                visibleOnOpening = key.GetValue("FunctionCallTreeVisible");
         }
 
         protected string PathOf(string name)
@@ -61,6 +68,13 @@ namespace CodeVisionAVR.Tests
         public void Dispose()
         {
             Studio.CloseSolution();
+            using (var key = Registry.CurrentUser.CreateSubKey(Settings))
+            {
+                if (visibleOnOpening == null)
+                    key.DeleteValue("FunctionCallTreeVisible", false);
+                else
+                    key.SetValue("FunctionCallTreeVisible", visibleOnOpening);
+            }
             foreach (var form in Studio.ToolWindows.Values)
                 form.Dispose();
             Directory.SetCurrentDirectory(Path.GetTempPath());
