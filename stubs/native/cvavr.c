@@ -66,7 +66,7 @@ static int identifier_char(char c)
 static void scan(char *line)
 {
     static const char *keywords[] = { "if", "while", "for", "switch", "return", "sizeof", NULL };
-    char *p = strchr(line, '('), *end = line + strlen(line), name[64];
+    char *p = strchr(line, '('), *end = line + strlen(line), call[64];
     const char **keyword;
     int i;
 
@@ -83,22 +83,20 @@ static void scan(char *line)
         if (current != NULL)
             snprintf(current->name, sizeof current->name, "%.*s", (int)(end - p), p);
     } else if (current != NULL) {
-        for (p = line; *p != '\0'; p = end) {
+        for (p = line; *p != '\0'; p = end > p ? end : p + 1) {
             for (end = p; identifier_char(*end); end++)
                 ;
-            if (end == p || isdigit((unsigned char)*p) || (p > line && identifier_char(p[-1]))) {
-                end = p + 1;
+            if (end == p || isdigit((unsigned char)*p) || end[strspn(end, " \t")] != '(')
                 continue;
-            }
-            snprintf(name, sizeof name, "%.*s", (int)(end - p), p);
-            for (keyword = keywords; *keyword != NULL && strcmp(*keyword, name) != 0; keyword++)
+            snprintf(call, sizeof call, "%.*s", (int)(end - p), p);
+            for (keyword = keywords; *keyword != NULL && strcmp(*keyword, call) != 0; keyword++)
                 ;
-            if (*keyword != NULL || end[strspn(end, " \t")] != '(')
+            if (*keyword != NULL)
                 continue;
-            for (i = 0; i < current->count && strcmp(current->calls[i], name) != 0; i++)
+            for (i = 0; i < current->count && strcmp(current->calls[i], call) != 0; i++)
                 ;
             if (i == current->count && i < 64)
-                strcpy(current->calls[current->count++], name);
+                strcpy(current->calls[current->count++], call);
         }
     }
 }
@@ -123,14 +121,15 @@ static void write_calls(FILE *f, struct function *caller, int depth)
 
 static void write_call_tree(void)
 {
+    struct function *callee;
     char path[300];
     FILE *f;
     int i, j;
 
     for (i = 0; i < function_count; i++)
         for (j = 0; j < functions[i].count; j++)
-            if (find(functions[i].calls[j]) != NULL)
-                find(functions[i].calls[j])->called = 1;
+            if ((callee = find(functions[i].calls[j])) != NULL)
+                callee->called = 1;
     snprintf(path, sizeof path, "%s.fct", name);
     f = fopen(path, "w");
     if (f == NULL)
