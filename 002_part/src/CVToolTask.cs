@@ -410,6 +410,11 @@ namespace CVBuildTargets
                             info.ProgrammerInterface = val as string;
                         }
 
+                        if (toolOptions.TryGetValue("ComPort", out val))
+                        {
+                            info.COMPort = val as string;
+                        }
+
                         object prop_val;
                         object isp_val;
                         if (toolOptions.TryGetValue("InterfaceProperties", out prop_val))

@@ -250,6 +250,7 @@ namespace AtmelStudio
             return new Dictionary<string, object>
             {
                 { "InterfaceName", project.GetProperty("avrtoolinterface") },
+                { "ComPort", project.GetProperty("ComPort") },
                 { "InterfaceProperties", new Dictionary<string, object> { { "IspClock", project.GetProperty("IspClock") } } }
             };
         }

@@ -101,7 +101,7 @@ namespace CodeVisionAVR.Tests
         }
 
         [Theory]
-        [InlineData("com.atmel.avrdbg.tool.stk500", "ISP", "250000", "1", " -p STK500 -com  -pi ISP_PDI -sck 250000", "1")]
+        [InlineData("com.atmel.avrdbg.tool.stk500", "ISP", "250000", "1", " -p STK500 -com COM3 -pi ISP_PDI -sck 250000", "1")]
         [InlineData("com.atmel.avrdbg.tool.ispmk2", "PDI", "", "1", " -p AVRISP2 -pi ISP_PDI -sck 125000", "3")]
         [InlineData("com.atmel.avrdbg.tool.jtagice3", "JTAG", "", "1", " -p JTAGICE3 -pi JTAG", "6")]
         [InlineData("com.atmel.avrdbg.tool.simulator", "", "", "1", "", null)]
@@ -112,6 +112,7 @@ namespace CodeVisionAVR.Tests
             project.SetProperty("avrtool", tool);
             project.SetProperty("avrtoolinterface", toolInterface);
             project.SetProperty("IspClock", clock);
+            project.SetProperty("ComPort", "COM3");
             File.AppendAllText(PathOf("p.prj"), "[AfterMake]\nProgrammChip=" + programChip + "\n");
 
             Assert.True(Studio.Build("build", new string[0]));
