@@ -20,7 +20,7 @@ namespace ToolchainProvider.Toolchain.C
     public partial class ToolchainOptionsControl : UserControl
     {
 
-        static string CVPrjFile;
+        string CVPrjFile;
 
         /// <summary>
         /// Constructor.
