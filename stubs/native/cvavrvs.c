@@ -29,7 +29,8 @@ static void keep_or_write(const char *section, const char *key, const char *valu
         WritePrivateProfileString(section, key, value, prj);
 }
 
-/* Writes DIR/NAME.cproj, DIR/NAME.prj and DIR/NAME.c (those two only where missing) for the chip. */
+/* Writes DIR/NAME.cproj, DIR/NAME.prj and DIR/NAME.c (those two only where missing) for the chip;
+   a path longer than PATH_SIZE is refused. */
 static int write_project(const char *cproj, const char *chip)
 {
     char base[PATH_SIZE], prj[PATH_SIZE + 4], source[PATH_SIZE + 4], name[PATH_SIZE], *p;
@@ -37,6 +38,8 @@ static int write_project(const char *cproj, const char *chip)
     FILE *f;
     int i;
 
+    if (strlen(cproj) >= sizeof base)
+        return 0;
     strncpy(base, cproj, sizeof base - 1);
     base[sizeof base - 1] = '\0';
     p = strrchr(base, '.');
@@ -107,6 +110,8 @@ int WizardExecute(char *atProjectPath, char *preferedChip)
 
     if (atProjectPath == NULL) {
         printf("CodeWizardAVR: code generated for the %s chip\n", chip);
+    } else if (strlen(atProjectPath) + sizeof "/wizard/wizard.cproj" > sizeof cproj) {
+        result = 0;
     } else {
         snprintf(cproj, sizeof cproj, "%s%swizard", atProjectPath, atProjectPath[0] != '\0' ? "/" : "");
         mkdir(cproj, 0777);
@@ -125,6 +130,8 @@ int ImportProject(char *atProjectPath)
     char cproj[PATH_SIZE + 8], chip[64], *dot;
     int result;
 
+    if (strlen(atProjectPath) >= PATH_SIZE)
+        return 0;
     strcpy(cproj, atProjectPath);
     dot = strrchr(cproj, '.');
     if (dot != NULL && strchr(dot, '/') == NULL)

@@ -83,15 +83,17 @@ namespace CodeVisionAVR.Tests
             Assert.True(Studio.Command(command).Visible);
         }
 
-        [Fact]
-        public void AddProjectByCodeWizardAddsItToTheSolution()
+        [Theory]
+        [InlineData("")]
+        [InlineData("pr\u00fcf")]
+        public void AddProjectByCodeWizardAddsItToTheSolution(string folder)
         {
-            Create("main.c");
+            Studio.Create(PathOf(Path.Combine(folder, "p.cproj")), "ATmega328P", new[] { "main.c" });
 
             Assert.True(Studio.Menu("AddProjectCWBtn1"));
 
-            Assert.Equal(new[] { PathOf("p.cproj"), PathOf("wizard/wizard.cproj") }, Studio.Projects.Select(p => p.FullName));
-            Assert.Contains("\"wizard\\wizard.cproj\"", File.ReadAllText(PathOf("p.atsln")));
+            Assert.Equal(new[] { PathOf(Path.Combine(folder, "p.cproj")), PathOf(Path.Combine(folder, "wizard/wizard.cproj")) }, Studio.Projects.Select(p => p.FullName));
+            Assert.Contains("\"wizard\\wizard.cproj\"", File.ReadAllText(PathOf(Path.Combine(folder, "p.atsln"))));
             Assert.Equal(CodeVision, Studio.ActiveProject.ToolchainName);
         }
     }

@@ -29,15 +29,18 @@ namespace CodeVisionAVR.Tests
             Assert.Equal(new[] { PathOf("Release/List"), PathOf("Release/Exe") }, new[] { CVAVRConfig.List, CVAVRConfig.Bin });
         }
 
-        [Fact]
-        public void ConfigureProjectGivesTheStudioProjectTheFilesOfThePrj()
+        [Theory]
+        [InlineData(0)]
+        [InlineData(250)]
+        public void ConfigureProjectGivesTheStudioProjectTheFilesOfThePrj(int folderLength)
         {
-            var project = Create("main.c", "old.c");
-            new PrjFileUpdater(PathOf("p.prj")).SetFileList(new List<string> { "main.c", "new.c" });
+            string folder = PathOf(new string('l', folderLength));
+            Studio.Create(Path.Combine(folder, "p.cproj"), "ATmega328P", new[] { "main.c", "old.c" });
+            new PrjFileUpdater(Path.Combine(folder, "p.prj")).SetFileList(new List<string> { "main.c", "new.c" });
 
             Studio.Menu("ProjectConfigureBtn1");
 
-            Assert.Equal(new[] { "main.c", "new.c" }, new AtmelStudio.StudioProject(PathOf("p.cproj")).GetFiles());
+            Assert.Equal(new[] { "main.c", "new.c" }, new AtmelStudio.StudioProject(Path.Combine(folder, "p.cproj")).GetFiles());
         }
 
         [Fact]

@@ -364,10 +364,10 @@ namespace CVMenus
                     System.IO.Directory.SetCurrentDirectory(InitDir);
                 }
 
-                var encoding = Encoding.ASCII;
+                var encoding = Encoding.Default;
                 var AtProjectPath = encoding.GetBytes(saveFileDialog1.FileName);
 
-                Array.Clear(buffer1, 0, 261);
+                buffer1 = new byte[Math.Max(261, AtProjectPath.Length + 1)];
                 Buffer.BlockCopy(AtProjectPath, 0, buffer1, 0, encoding.GetByteCount(saveFileDialog1.FileName));
 
                 if (NewProject(buffer1) != 0)
@@ -396,17 +396,17 @@ namespace CVMenus
 
             var Result = new System.Text.StringBuilder();
 
-            Array.Clear(buffer1, 0, 261);
+            buffer1 = new byte[Math.Max(261, System.Text.Encoding.Default.GetByteCount(InitDir) + 1)];
             if (!String.IsNullOrEmpty(InitDir))
             {
-                var encoding = System.Text.Encoding.ASCII;
+                var encoding = System.Text.Encoding.Default;
 
                 Buffer.BlockCopy(encoding.GetBytes(InitDir), 0, buffer1, 0, encoding.GetByteCount(InitDir));
             }
 
             if (WizardExecute(buffer1, null) != 0)
             {
-                InitDir = System.Text.Encoding.ASCII.GetString(buffer1);
+                InitDir = System.Text.Encoding.Default.GetString(buffer1);
                 var i = InitDir.IndexOf('\0');
                 if (i >= 0)
                 {
@@ -476,10 +476,10 @@ namespace CVMenus
                     System.IO.Directory.SetCurrentDirectory(InitDir);
                 }
 
-                var encoding = Encoding.ASCII;
+                var encoding = Encoding.Default;
                 var AtProjectPath = encoding.GetBytes(openFileDialog1.FileName);
 
-                Array.Clear(buffer1, 0, 261);
+                buffer1 = new byte[Math.Max(261, AtProjectPath.Length + 1)];
                 Buffer.BlockCopy(AtProjectPath, 0, buffer1, 0, encoding.GetByteCount(openFileDialog1.FileName));
 
                 if (ImportProject(buffer1) != 0)
@@ -541,10 +541,10 @@ namespace CVMenus
             if ((proj != null) && IsCodeVisionProject)
             {
                 var path = System.IO.Path.ChangeExtension(proj.FullName, ".prj");
-                var encoding = Encoding.ASCII;
+                var encoding = Encoding.Default;
                 var CVProj = encoding.GetBytes(path);
 
-                Array.Clear(buffer1, 0, 261);
+                buffer1 = new byte[Math.Max(261, CVProj.Length + 1)];
 
                 Buffer.BlockCopy(CVProj, 0, buffer1, 0, encoding.GetByteCount(path));
                 UploadToArduino(buffer1, ProjectUtils.GetCurrentBuildConfigurationInt());
@@ -569,10 +569,10 @@ namespace CVMenus
             if ((proj != null) && IsCodeVisionProject)
             {
                 var path = System.IO.Path.ChangeExtension(proj.FullName, ".prj");
-                var encoding = Encoding.ASCII;
+                var encoding = Encoding.Default;
                 var CVProj = encoding.GetBytes(path);
 
-                Array.Clear(buffer1, 0, 261);
+                buffer1 = new byte[Math.Max(261, CVProj.Length + 1)];
 
                 Buffer.BlockCopy(CVProj, 0, buffer1, 0, encoding.GetByteCount(path));
                 UploadToBootloader(buffer1, ProjectUtils.GetCurrentBuildConfigurationInt(), 1);
@@ -611,10 +611,10 @@ namespace CVMenus
                 if (IsCodeVisionProject)
                 {
                     var path = System.IO.Path.ChangeExtension(proj.FullName, ".prj");
-                    var encoding = Encoding.ASCII;
+                    var encoding = Encoding.Default;
                     var CVProj = encoding.GetBytes(path);
 
-                    Array.Clear(buffer1, 0, 261);
+                    buffer1 = new byte[Math.Max(261, CVProj.Length + 1)];
                     Buffer.BlockCopy(CVProj, 0, buffer1, 0, encoding.GetByteCount(path));
                     DisplayBuildResult(buffer1);
                 }

@@ -107,8 +107,8 @@ namespace CVUtils
                 return;
 
             var path = Path.ChangeExtension(proj.FullName, ".prj");
-            var buffer = new byte[261];
-            var encoding = Encoding.ASCII;
+            var encoding = Encoding.Default;
+            var buffer = new byte[Math.Max(261, encoding.GetByteCount(path) + 1)];
             Buffer.BlockCopy(encoding.GetBytes(path), 0, buffer, 0, encoding.GetByteCount(path));
 
             if (CVMenusPackageBase.ConfigureProject(buffer, GetCurrentBuildConfigurationInt()) != 0)
