@@ -107,9 +107,9 @@ namespace CVUtils
                 return;
 
             var path = Path.ChangeExtension(proj.FullName, ".prj");
-            var encoding = Encoding.Default;
-            var buffer = new byte[Math.Max(261, encoding.GetByteCount(path) + 1)];
-            Buffer.BlockCopy(encoding.GetBytes(path), 0, buffer, 0, encoding.GetByteCount(path));
+            var CVProj = Encoding.Default.GetBytes(path);
+            var buffer = new byte[Math.Max(261, CVProj.Length + 1)];
+            Buffer.BlockCopy(CVProj, 0, buffer, 0, CVProj.Length);
 
             if (CVMenusPackageBase.ConfigureProject(buffer, GetCurrentBuildConfigurationInt()) != 0)
             {
