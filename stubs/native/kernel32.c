@@ -1,7 +1,8 @@
 /* Stand-in for the INI file calls of Windows' kernel32.dll (GetPrivateProfileString and
    WritePrivateProfileString): reads and writes real INI files the way Windows does. Section and key
    names match whatever their case; a missing key gives the default; a write creates the file, the
-   section and the key as needed. Also linked into the cvavrvs and cvavr stand-ins. */
+   section and the key as needed, and a NULL value deletes the key. Also linked into the cvavrvs and
+   cvavr stand-ins. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -129,9 +130,9 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
     int in_section = 0, done = 0;
     FILE *f;
 
-    entry_len = strlen(key) + strlen(val) + 2;
+    entry_len = val != NULL ? strlen(key) + strlen(val) + 2 : 0;
     entry = malloc(entry_len + 1);
-    snprintf(entry, entry_len + 1, "%s=%s\n", key, val);
+    snprintf(entry, entry_len + 1, "%s=%s\n", key, val != NULL ? val : "");
     out = malloc(strlen(text) + strlen(section) + entry_len + 8);
 
     for (; *p != '\0'; p += len) {
@@ -160,7 +161,7 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
     }
     if (in_section && !done) {
         o = insert(out, o, at, entry, entry_len);
-    } else if (!done) {
+    } else if (!done && val != NULL) {
         o += (size_t)sprintf(out + o, "[%s]\n", section);
         memcpy(out + o, entry, entry_len);
         o += entry_len;

@@ -101,23 +101,25 @@ namespace CodeVisionAVR.Tests
         }
 
         [Theory]
-        [InlineData("com.atmel.avrdbg.tool.stk500", "ISP", "250000", "1", " -p STK500 -com COM3 -pi ISP_PDI -sck 250000", "1")]
-        [InlineData("com.atmel.avrdbg.tool.ispmk2", "PDI", "", "1", " -p AVRISP2 -pi ISP_PDI -sck 125000", "3")]
-        [InlineData("com.atmel.avrdbg.tool.jtagice3", "JTAG", "", "1", " -p JTAGICE3 -pi JTAG", "6")]
-        [InlineData("com.atmel.avrdbg.tool.simulator", "", "", "1", "", null)]
-        [InlineData("com.atmel.avrdbg.tool.stk500", "ISP", "", "0", "", null)]
-        public void ProgrammerOptionsFollowTheProjectsTool(string tool, string toolInterface, string clock, string programChip, string options, string programmerType)
+        [InlineData("com.atmel.avrdbg.tool.stk500", "ISP", "250000", "COM3", "1", " -p STK500 -com COM3 -pi ISP_PDI -sck 250000", "1")]
+        [InlineData("com.atmel.avrdbg.tool.stk500", "ISP", "125000", null, "1", " -p STK500 -com  -pi ISP_PDI -sck 125000", "1")]
+        [InlineData("com.atmel.avrdbg.tool.ispmk2", "PDI", "", null, "1", " -p AVRISP2 -pi ISP_PDI -sck 125000", "3")]
+        [InlineData("com.atmel.avrdbg.tool.jtagice3", "JTAG", "", null, "1", " -p JTAGICE3 -pi JTAG", "6")]
+        [InlineData("com.atmel.avrdbg.tool.simulator", "", "", null, "1", "", null)]
+        [InlineData("com.atmel.avrdbg.tool.stk500", "ISP", "", null, "0", "", null)]
+        public void ProgrammerOptionsFollowTheProjectsTool(string tool, string toolInterface, string clock, string comPort, string programChip, string options, string programmerType)
         {
             var project = Create("main.c");
             project.SetProperty("avrtool", tool);
             project.SetProperty("avrtoolinterface", toolInterface);
             project.SetProperty("IspClock", clock);
-            project.SetProperty("ComPort", "COM3");
+            project.SetProperty("ComPort", comPort);
             File.AppendAllText(PathOf("p.prj"), "[AfterMake]\nProgrammChip=" + programChip + "\n");
 
             Assert.True(Studio.Build("build", new string[0]));
             Assert.Contains(Studio.BuildLog, l => l.EndsWith("\"p.prj\" -b -rw -dbg" + options + " "));
             Assert.Equal(programmerType, Ini(PathOf("p.prj"), "AfterMake", "ProgrammerType"));
+            Assert.Equal(comPort, Ini(PathOf("p.prj"), "AfterMake", "ComPort"));
         }
 
         [Theory]
