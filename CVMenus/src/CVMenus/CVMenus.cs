@@ -15,8 +15,8 @@ namespace CVMenus
     using System.Windows.Forms;
     using ToolchainProvider;
 
-    [System.Runtime.InteropServices.Guid("ab1f98ba-6fb8-4fc5-b69a-a5be7790ce39")]
-    [ProvideToolWindow(typeof(FunctionCallTree), Style = VsDockStyle.Tabbed, Window = "91ba9196-e91b-44cd-ac89-11f71e63a58e")]
+    [Guid(GuidList.guidCVMenusPkgString)]
+    [ProvideToolWindow(typeof(FunctionCallTree), Style = VsDockStyle.Tabbed, Window = GuidList.guidFunctionCallTreeWin)]
     [PackageRegistration(UseManagedResourcesOnly = true)]
     [ProvideAutoLoad("{F1536EF8-92EC-443C-9ED7-FDADF150DA82}")]
     [InstalledProductRegistration("#110", "#112", "1.0", IconResourceID = 400)]
@@ -185,7 +185,7 @@ namespace CVMenus
             Window wnd;
             try
             {
-                wnd = ((EnvDTE._DTE)dte).ItemOperations.OpenFile(ProjectFilesList[0], "{7651A701-06E5-11D1-8EBD-00A0C90F26EA}");
+                wnd = dte.ItemOperations.OpenFile(ProjectFilesList[0], EnvDTE.Constants.vsViewKindCode);
             }
             catch
             {
@@ -230,7 +230,7 @@ namespace CVMenus
 
                 if (dte != null)
                 {
-                    Solution solution = (Solution)(dte.Solution);
+                    Solution solution = dte.Solution;
                     String solutionName = System.IO.Path.GetFileNameWithoutExtension(atProjectPath);
                     ToolchainProvider.CVAVRConfig.DisableAddDependencies();
 
@@ -332,7 +332,7 @@ namespace CVMenus
                 Window wnd = null;
                 try
                 {
-                    wnd = ((EnvDTE._DTE)dte).Windows.Item("{91ba9196-e91b-44cd-ac89-11f71e63a58e}");
+                    wnd = dte.Windows.Item(GuidList.guidFunctionCallTreeItem);
                 }
                 catch { }
                 if (wnd != null)

@@ -8,7 +8,7 @@ namespace CVMenus
     /// <summary>
     /// This class implements the tool window exposed by this package and hosts a user control.
     /// </summary>
-    [Guid("91ba9196-e91b-44cd-ac89-11f71e63a58e")]
+    [Guid(GuidList.guidFunctionCallTreeWin)]
     public class FunctionCallTree : ToolWindowPane
     {
         public FunctionCallTreeView control;
