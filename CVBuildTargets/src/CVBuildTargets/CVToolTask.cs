@@ -105,10 +105,10 @@ namespace CVBuildTargets
         //-------------------------------------------------------------------------------------------------
         private void SetActiveBuildConfigurationCmd(ref string commandLine)
         {
-            bool isAnyProject = false;
-            Project activeProject = ProjectUtils.GetActiveProject(ref isAnyProject);
+            bool isCodeVisionProject = false;
+            Project activeProject = ProjectUtils.GetActiveProject(ref isCodeVisionProject);
 
-            if (isAnyProject)
+            if (isCodeVisionProject)
             {
                 string strConfig = activeProject.ConfigurationManager.ActiveConfiguration.ConfigurationName;
                 if (strConfig.Equals("Debug", StringComparison.OrdinalIgnoreCase))
@@ -188,10 +188,10 @@ namespace CVBuildTargets
         //-------------------------------------------------------------------------------------------------
         private bool GetOutputDirectories()
         {
-            bool isAnyProject = false;
-            Project activeProject = ProjectUtils.GetActiveProject(ref isAnyProject);
+            bool isCodeVisionProject = false;
+            Project activeProject = ProjectUtils.GetActiveProject(ref isCodeVisionProject);
 
-            if (isAnyProject)
+            if (isCodeVisionProject)
             {
                 string strConfig = activeProject.ConfigurationManager.ActiveConfiguration.ConfigurationName;
                 if (strConfig.Equals("Debug", StringComparison.OrdinalIgnoreCase))
@@ -264,74 +264,74 @@ namespace CVBuildTargets
         string ReformatMessage(string singleLine, string errorMarker, bool noFilePath = false)
         {
             string filePath = "";
-            int eml = errorMarker.Length;
+            int markerLength = errorMarker.Length;
 
-            int ffn = singleLine.IndexOf(endFilePathSeparator1, eml);
-            if (ffn > 0)
+            int locationEnd = singleLine.IndexOf(endFilePathSeparator1, markerLength);
+            if (locationEnd > 0)
             {
-                ffn += endFilePathSeparator1.Length + 1;
+                locationEnd += endFilePathSeparator1.Length + 1;
             }
             else
             {
-                ffn = singleLine.IndexOf(endFilePathSeparator2, eml);
-                if (ffn > 0)
+                locationEnd = singleLine.IndexOf(endFilePathSeparator2, markerLength);
+                if (locationEnd > 0)
                 {
-                    int pose = singleLine.IndexOf(endFilePathSeparator3, ffn + endFilePathSeparator2.Length);
-                    if (pose < 0) // incomplete include info, was formatted before
+                    int includeEnd = singleLine.IndexOf(endFilePathSeparator3, locationEnd + endFilePathSeparator2.Length);
+                    if (includeEnd < 0) // incomplete include info, was formatted before
                     {
                         return "";
                     }
 
-                    filePath = singleLine.Substring(ffn + 1, pose - ffn - 1);
+                    filePath = singleLine.Substring(locationEnd + 1, includeEnd - locationEnd - 1);
                     singleLine = singleLine.Replace(filePath, "");
                     filePath = filePath.Replace(", ", " (") + ")";
-                    ffn = ffn + endFilePathSeparator1.Length + 1;
+                    locationEnd = locationEnd + endFilePathSeparator1.Length + 1;
                 }
             }
 
-            int fn1 = 0;
-            int fn2 = singleLine.Length - 1;
+            int locationLength = 0;
+            int lastIndex = singleLine.Length - 1;
 
-            if (noFilePath && (ffn > 0))
+            if (noFilePath && (locationEnd > 0))
             {
                 noFilePath = false;
             }
 
-            int len;
+            int textStart;
 
             if (noFilePath)
             {
-                len = eml;
+                textStart = markerLength;
             }
             else
             {              
-                fn1 = ffn - eml;
-                if (fn1 >= 0)
+                locationLength = locationEnd - markerLength;
+                if (locationLength >= 0)
                 {
                     // Always skip file path in 3-part
-                    len = ffn;
+                    textStart = locationEnd;
                 }
                 else
                 {
-                    len = 0;
+                    textStart = 0;
                     noFilePath = true;
                 }
             }
                 
-            int eml2 = fn2 - len + 1;
-            if (eml2 < 0)
+            int textLength = lastIndex - textStart + 1;
+            if (textLength < 0)
             {
                 return "";
             }
 
-            String eline = errorMarker + singleLine.Substring(len, eml2);
+            String message = errorMarker + singleLine.Substring(textStart, textLength);
             if (noFilePath)
             {
-                return eline;
+                return message;
             }
             else
             {
-                return singleLine.Substring(eml, fn1) + eline + filePath;
+                return singleLine.Substring(markerLength, locationLength) + message + filePath;
             }
         }
 
@@ -380,10 +380,10 @@ namespace CVBuildTargets
 
             info.ProgrammerName = AvrToolName;
 
-            bool isAnyProject = false;
-            Project activeProject = ProjectUtils.GetActiveProject(ref isAnyProject);
+            bool isCodeVisionProject = false;
+            Project activeProject = ProjectUtils.GetActiveProject(ref isCodeVisionProject);
 
-            if (null == activeProject || false == isAnyProject)
+            if (null == activeProject || false == isCodeVisionProject)
             {
                 System.Windows.Forms.MessageBox.Show("Not a CodeVisionAVR project.", "Error",
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
