@@ -21,8 +21,8 @@ namespace ToolchainProvider.Toolchain
         {
 			if (CVUtils.ProjectUtils.IsCVAVRToolChain(args.ProjectHandle))
 			{
-				var P = args.ProjectHandle;
-				string toolChainSetting = P.GetProperty("ToolchainSettings", CVUtils.ProjectUtils.GetCurrentBuildConfiguration());
+				var handle = args.ProjectHandle;
+				string toolChainSetting = handle.GetProperty("ToolchainSettings", CVUtils.ProjectUtils.GetCurrentBuildConfiguration());
 				int posb = toolChainSetting.IndexOf("<CVProjectPath>");
 				if (posb >= 0)
 				{
@@ -31,8 +31,8 @@ namespace ToolchainProvider.Toolchain
 					{
 						posb = posb + 15;
 						toolChainSetting = toolChainSetting.Substring(posb, pose - posb);
-						string arg = "\"" + toolChainSetting.Trim('"') + "\" -d " + P.DeviceName;
-						ProcessUtils.ExecuteCommand(CVAVRConfig.CVAVRExePath, arg, P.ProjectFolder);
+						string arg = "\"" + toolChainSetting.Trim('"') + "\" -d " + handle.DeviceName;
+						ProcessUtils.ExecuteCommand(CVAVRConfig.CVAVRExePath, arg, handle.ProjectFolder);
 					}
 				}
 				return;
@@ -64,31 +64,31 @@ namespace ToolchainProvider.Toolchain
 		//***********************************************Project Listener implementation
 		/// При создании проекта CodeVisionAVR создаётся файл проекта компилятора и задаются настройки тулчейна.
 		public override void OnProjectCreated(ProjectCreatedEventArgs args) {
-			var P = args.ProjectHandle;
+			var handle = args.ProjectHandle;
 
-			if (CVUtils.ProjectUtils.IsCVAVRToolChain(P))
+			if (CVUtils.ProjectUtils.IsCVAVRToolChain(handle))
 			{
-				string prjName = "\"" + P.Name + ".prj\"";
+				string prjName = "\"" + handle.Name + ".prj\"";
 				PrjFileUpdater prjFile = new PrjFileUpdater(prjName);
-				var files = new System.Collections.Generic.List<string>(P.GetFiles());
-				int storageLocation = 0;
+				var files = new System.Collections.Generic.List<string>(handle.GetFiles());
+				int index = 0;
 				foreach (string file in files.ToArray())
 				{
 					if (file.IndexOf(".\\") == 0)
 					{
-						files[storageLocation] = files[storageLocation].Remove(0, 2);
+						files[index] = files[index].Remove(0, 2);
 					}
-					storageLocation++;
+					index++;
 				}
-				string arg = prjName + " -n " + P.DeviceName + " \"" + files[0] + "\"";
-				ProcessUtils.ExecuteCommand(CVAVRConfig.CVAVRExePath, arg, P.ProjectFolder);
+				string arg = prjName + " -n " + handle.DeviceName + " \"" + files[0] + "\"";
+				ProcessUtils.ExecuteCommand(CVAVRConfig.CVAVRExePath, arg, handle.ProjectFolder);
 				prjFile.SetFileList(files);
 				
 				CVProjectToolchainOptions toolchainOptions = new CVProjectToolchainOptions();
 				toolchainOptions.CCompiler.MiscellaneousSettings = prjName;
 				string data = CVProjectToolchainOptionsSerializer.GetXML(toolchainOptions);
-				P.SetProperty("ToolchainSettings", data, "Debug");
-				P.SetProperty("ToolchainSettings", data, "Release");
+				handle.SetProperty("ToolchainSettings", data, "Debug");
+				handle.SetProperty("ToolchainSettings", data, "Release");
 				return;
 			}
 

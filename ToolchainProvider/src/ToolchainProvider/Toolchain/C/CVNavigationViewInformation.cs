@@ -62,19 +62,17 @@ namespace ToolchainProvider.Toolchain.C
 			var returnList = new List<OutputNavigationViewData>();
 
 			if (!CVAVRConfig.ClearOutputFiles) {
-				string str = this.OutputDirectory;
+				if (!String.IsNullOrEmpty(OutputDirectory) && Directory.Exists(OutputDirectory)) {
+					string asmFile = Path.ChangeExtension(OutputFile, ".asm");
 
-				if (!String.IsNullOrEmpty(str) && Directory.Exists(str)) {
-					string File1 = Path.ChangeExtension(OutputFile, ".asm");
+					AddOutputFile(asmFile, CVAVRConfig.List, ref returnList);
+					AddOutputFile(Path.ChangeExtension(asmFile, ".lst"), CVAVRConfig.List, ref returnList);
+					AddOutputFile(Path.ChangeExtension(asmFile, ".map"), CVAVRConfig.List, ref returnList);
 
-					AddOutputFile(File1, CVAVRConfig.List, ref returnList);
-					AddOutputFile(Path.ChangeExtension(File1, ".lst"), CVAVRConfig.List, ref returnList);
-					AddOutputFile(Path.ChangeExtension(File1, ".map"), CVAVRConfig.List, ref returnList);
-
-					AddOutputFile(Path.ChangeExtension(File1, ".elf"), CVAVRConfig.Bin, ref returnList);
-					AddOutputFile(Path.ChangeExtension(File1, ".hex"), CVAVRConfig.Bin, ref returnList);
-					AddOutputFile(Path.ChangeExtension(File1, ".rom"), CVAVRConfig.Bin, ref returnList);
-					AddOutputFile(Path.ChangeExtension(File1, ".eep"), CVAVRConfig.Bin, ref returnList);
+					AddOutputFile(Path.ChangeExtension(asmFile, ".elf"), CVAVRConfig.Bin, ref returnList);
+					AddOutputFile(Path.ChangeExtension(asmFile, ".hex"), CVAVRConfig.Bin, ref returnList);
+					AddOutputFile(Path.ChangeExtension(asmFile, ".rom"), CVAVRConfig.Bin, ref returnList);
+					AddOutputFile(Path.ChangeExtension(asmFile, ".eep"), CVAVRConfig.Bin, ref returnList);
 				}
 			}
 
