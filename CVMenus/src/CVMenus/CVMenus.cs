@@ -30,7 +30,7 @@ namespace CVMenus
         private const int CMD_LICENSE_TRANSFER = 10;
         private const int CMD_LICENSE_UPGRADE = 11;
 
-        private static byte[] buffer1;
+        private static byte[] buffer;
 
         // Kept so that the solution events stay hooked
         private SolutionEvents _solutionEvents;
@@ -88,7 +88,7 @@ namespace CVMenus
 
         public CVMenusPackageBase()
         {
-            buffer1 = new byte[261];
+            buffer = new byte[261];
         }
 
         private static void AddCommand(OleMenuCommandService mcs, uint commandId, EventHandler handler, EventHandler queryStatusHandler = null)
@@ -312,9 +312,9 @@ namespace CVMenus
                 return;
 
             var RegKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(EXTENSION_REG_KEY);
-            IsCodeVisionProject = ((int)RegKey.GetValue(FUNC_TREE_VISIBLE_REG_KEY, 1/*>0 = true*/)) != 0;
+            bool isTreeVisible = ((int)RegKey.GetValue(FUNC_TREE_VISIBLE_REG_KEY, 1/*>0 = true*/)) != 0;
             RegKey.Close();
-            if (IsCodeVisionProject)
+            if (isTreeVisible)
             {
                 ShowFunctionCallTree();
                 FunctionCallTreeView.DisplayFunctionCallTree(true);
@@ -367,10 +367,10 @@ namespace CVMenus
                 var encoding = Encoding.Default;
                 var AtProjectPath = encoding.GetBytes(saveFileDialog1.FileName);
 
-                buffer1 = new byte[Math.Max(261, AtProjectPath.Length + 1)];
-                Buffer.BlockCopy(AtProjectPath, 0, buffer1, 0, encoding.GetByteCount(saveFileDialog1.FileName));
+                buffer = new byte[Math.Max(261, AtProjectPath.Length + 1)];
+                Buffer.BlockCopy(AtProjectPath, 0, buffer, 0, encoding.GetByteCount(saveFileDialog1.FileName));
 
-                if (NewProject(buffer1) != 0)
+                if (NewProject(buffer) != 0)
                 {
                     return saveFileDialog1.FileName;
                 }
@@ -396,17 +396,17 @@ namespace CVMenus
 
             var Result = new System.Text.StringBuilder();
 
-            buffer1 = new byte[Math.Max(261, System.Text.Encoding.Default.GetByteCount(InitDir) + 1)];
+            buffer = new byte[Math.Max(261, System.Text.Encoding.Default.GetByteCount(InitDir) + 1)];
             if (!String.IsNullOrEmpty(InitDir))
             {
                 var encoding = System.Text.Encoding.Default;
 
-                Buffer.BlockCopy(encoding.GetBytes(InitDir), 0, buffer1, 0, encoding.GetByteCount(InitDir));
+                Buffer.BlockCopy(encoding.GetBytes(InitDir), 0, buffer, 0, encoding.GetByteCount(InitDir));
             }
 
-            if (WizardExecute(buffer1, null) != 0)
+            if (WizardExecute(buffer, null) != 0)
             {
-                InitDir = System.Text.Encoding.Default.GetString(buffer1);
+                InitDir = System.Text.Encoding.Default.GetString(buffer);
                 var i = InitDir.IndexOf('\0');
                 if (i >= 0)
                 {
@@ -479,10 +479,10 @@ namespace CVMenus
                 var encoding = Encoding.Default;
                 var AtProjectPath = encoding.GetBytes(openFileDialog1.FileName);
 
-                buffer1 = new byte[Math.Max(261, AtProjectPath.Length + 1)];
-                Buffer.BlockCopy(AtProjectPath, 0, buffer1, 0, encoding.GetByteCount(openFileDialog1.FileName));
+                buffer = new byte[Math.Max(261, AtProjectPath.Length + 1)];
+                Buffer.BlockCopy(AtProjectPath, 0, buffer, 0, encoding.GetByteCount(openFileDialog1.FileName));
 
-                if (ImportProject(buffer1) != 0)
+                if (ImportProject(buffer) != 0)
                 {
                     return System.IO.Path.ChangeExtension(openFileDialog1.FileName, ".cproj");
                 }
@@ -507,16 +507,16 @@ namespace CVMenus
                 {
                     MessageBox.Show("CodeWizardAVR can be used only for CodeVisionAVR C compiler projects.", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
-                Array.Clear(buffer1, 0, 261);
+                Array.Clear(buffer, 0, 261);
                 var DeviceName = proj.Properties.Item("DeviceName").Value.ToString();
 
                 if (!String.IsNullOrEmpty(DeviceName))
                 {
                     var encoding = Encoding.ASCII;
 
-                    Buffer.BlockCopy(encoding.GetBytes(DeviceName), 0, buffer1, 0, encoding.GetByteCount(DeviceName));
+                    Buffer.BlockCopy(encoding.GetBytes(DeviceName), 0, buffer, 0, encoding.GetByteCount(DeviceName));
 
-                    WizardExecute(null, buffer1);
+                    WizardExecute(null, buffer);
                     return;
                 }
                 WizardExecute(null, null);
@@ -544,10 +544,10 @@ namespace CVMenus
                 var encoding = Encoding.Default;
                 var CVProj = encoding.GetBytes(path);
 
-                buffer1 = new byte[Math.Max(261, CVProj.Length + 1)];
+                buffer = new byte[Math.Max(261, CVProj.Length + 1)];
 
-                Buffer.BlockCopy(CVProj, 0, buffer1, 0, encoding.GetByteCount(path));
-                UploadToArduino(buffer1, ProjectUtils.GetCurrentBuildConfigurationInt());
+                Buffer.BlockCopy(CVProj, 0, buffer, 0, encoding.GetByteCount(path));
+                UploadToArduino(buffer, ProjectUtils.GetCurrentBuildConfigurationInt());
 
                 return;
             }
@@ -572,10 +572,10 @@ namespace CVMenus
                 var encoding = Encoding.Default;
                 var CVProj = encoding.GetBytes(path);
 
-                buffer1 = new byte[Math.Max(261, CVProj.Length + 1)];
+                buffer = new byte[Math.Max(261, CVProj.Length + 1)];
 
-                Buffer.BlockCopy(CVProj, 0, buffer1, 0, encoding.GetByteCount(path));
-                UploadToBootloader(buffer1, ProjectUtils.GetCurrentBuildConfigurationInt(), 1);
+                Buffer.BlockCopy(CVProj, 0, buffer, 0, encoding.GetByteCount(path));
+                UploadToBootloader(buffer, ProjectUtils.GetCurrentBuildConfigurationInt(), 1);
 
                 return;
             }
@@ -614,9 +614,9 @@ namespace CVMenus
                     var encoding = Encoding.Default;
                     var CVProj = encoding.GetBytes(path);
 
-                    buffer1 = new byte[Math.Max(261, CVProj.Length + 1)];
-                    Buffer.BlockCopy(CVProj, 0, buffer1, 0, encoding.GetByteCount(path));
-                    DisplayBuildResult(buffer1);
+                    buffer = new byte[Math.Max(261, CVProj.Length + 1)];
+                    Buffer.BlockCopy(CVProj, 0, buffer, 0, encoding.GetByteCount(path));
+                    DisplayBuildResult(buffer);
                 }
             }
         }
