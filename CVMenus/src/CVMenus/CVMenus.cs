@@ -364,11 +364,7 @@ namespace CVMenus
                     System.IO.Directory.SetCurrentDirectory(InitDir);
                 }
 
-                var encoding = Encoding.Default;
-                var AtProjectPath = encoding.GetBytes(saveFileDialog1.FileName);
-
-                buffer = new byte[Math.Max(261, AtProjectPath.Length + 1)];
-                Buffer.BlockCopy(AtProjectPath, 0, buffer, 0, encoding.GetByteCount(saveFileDialog1.FileName));
+                buffer = ProjectUtils.GetPathBuffer(saveFileDialog1.FileName);
 
                 if (NewProject(buffer) != 0)
                 {
@@ -396,13 +392,7 @@ namespace CVMenus
 
             var Result = new System.Text.StringBuilder();
 
-            buffer = new byte[Math.Max(261, System.Text.Encoding.Default.GetByteCount(InitDir) + 1)];
-            if (!String.IsNullOrEmpty(InitDir))
-            {
-                var encoding = System.Text.Encoding.Default;
-
-                Buffer.BlockCopy(encoding.GetBytes(InitDir), 0, buffer, 0, encoding.GetByteCount(InitDir));
-            }
+            buffer = ProjectUtils.GetPathBuffer(InitDir);
 
             if (WizardExecute(buffer, null) != 0)
             {
@@ -476,11 +466,7 @@ namespace CVMenus
                     System.IO.Directory.SetCurrentDirectory(InitDir);
                 }
 
-                var encoding = Encoding.Default;
-                var AtProjectPath = encoding.GetBytes(openFileDialog1.FileName);
-
-                buffer = new byte[Math.Max(261, AtProjectPath.Length + 1)];
-                Buffer.BlockCopy(AtProjectPath, 0, buffer, 0, encoding.GetByteCount(openFileDialog1.FileName));
+                buffer = ProjectUtils.GetPathBuffer(openFileDialog1.FileName);
 
                 if (ImportProject(buffer) != 0)
                 {
@@ -540,13 +526,7 @@ namespace CVMenus
 
             if ((proj != null) && IsCodeVisionProject)
             {
-                var path = System.IO.Path.ChangeExtension(proj.FullName, ".prj");
-                var encoding = Encoding.Default;
-                var CVProj = encoding.GetBytes(path);
-
-                buffer = new byte[Math.Max(261, CVProj.Length + 1)];
-
-                Buffer.BlockCopy(CVProj, 0, buffer, 0, encoding.GetByteCount(path));
+                buffer = ProjectUtils.GetPathBuffer(System.IO.Path.ChangeExtension(proj.FullName, ".prj"));
                 UploadToArduino(buffer, ProjectUtils.GetCurrentBuildConfigurationInt());
 
                 return;
@@ -568,13 +548,7 @@ namespace CVMenus
 
             if ((proj != null) && IsCodeVisionProject)
             {
-                var path = System.IO.Path.ChangeExtension(proj.FullName, ".prj");
-                var encoding = Encoding.Default;
-                var CVProj = encoding.GetBytes(path);
-
-                buffer = new byte[Math.Max(261, CVProj.Length + 1)];
-
-                Buffer.BlockCopy(CVProj, 0, buffer, 0, encoding.GetByteCount(path));
+                buffer = ProjectUtils.GetPathBuffer(System.IO.Path.ChangeExtension(proj.FullName, ".prj"));
                 UploadToBootloader(buffer, ProjectUtils.GetCurrentBuildConfigurationInt(), 1);
 
                 return;
@@ -610,12 +584,7 @@ namespace CVMenus
             {
                 if (IsCodeVisionProject)
                 {
-                    var path = System.IO.Path.ChangeExtension(proj.FullName, ".prj");
-                    var encoding = Encoding.Default;
-                    var CVProj = encoding.GetBytes(path);
-
-                    buffer = new byte[Math.Max(261, CVProj.Length + 1)];
-                    Buffer.BlockCopy(CVProj, 0, buffer, 0, encoding.GetByteCount(path));
+                    buffer = ProjectUtils.GetPathBuffer(System.IO.Path.ChangeExtension(proj.FullName, ".prj"));
                     DisplayBuildResult(buffer);
                 }
             }

@@ -96,6 +96,18 @@ namespace CVUtils
         }
 
         /// <summary>
+        /// The path as the CodeVisionAVR library takes it: in the system code page, zero-terminated, in a buffer
+        /// of at least MAX_PATH + 1 bytes, which the library may write a path back into.
+        /// </summary>
+        public static byte[] GetPathBuffer(string path)
+        {
+            var bytes = Encoding.Default.GetBytes(path);
+            var buffer = new byte[Math.Max(261, bytes.Length + 1)];
+            Buffer.BlockCopy(bytes, 0, buffer, 0, bytes.Length);
+            return buffer;
+        }
+
+        /// <summary>
         /// Opens CodeVisionAVR's configuration of the active project; when it changed, the project takes the files of its .prj.
         /// </summary>
         public static void ConfigureCVProject()
@@ -107,11 +119,8 @@ namespace CVUtils
                 return;
 
             var path = Path.ChangeExtension(proj.FullName, ".prj");
-            var CVProj = Encoding.Default.GetBytes(path);
-            var buffer = new byte[Math.Max(261, CVProj.Length + 1)];
-            Buffer.BlockCopy(CVProj, 0, buffer, 0, CVProj.Length);
 
-            if (CVMenusPackageBase.ConfigureProject(buffer, GetCurrentBuildConfigurationInt()) != 0)
+            if (CVMenusPackageBase.ConfigureProject(GetPathBuffer(path), GetCurrentBuildConfigurationInt()) != 0)
             {
                 new PrjFileUpdater(path).UpdateStudioProject(proj, PrjFileUpdater.UPDATE.ALL);
             }
